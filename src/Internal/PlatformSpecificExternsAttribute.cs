@@ -1,0 +1,8 @@
+using System;
+
+namespace TortaRix.Selfie.Internal
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    internal class PlatformSpecificExternsAttribute : Attribute
+    {}
+}

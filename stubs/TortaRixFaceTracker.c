@@ -66,9 +66,11 @@ int _ussn_getCameraFrame(unsigned char *rgba, int length)
 int _ussn_track(const unsigned char *rgba, int w, int h)
 {
     int i = 0;
-    while (started && i < w * h && rgba[4 * i] < 128)
+    if (!started)
+        return face.found = 0;
+    while (i < w * h && rgba[4 * i] < 128)
         i++;
-    if (!started || i == w * h)
+    if (i == w * h)
         return face.found = 0;
     face.x = i % w;
     face.y = i / w;

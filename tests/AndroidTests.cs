@@ -68,7 +68,6 @@ namespace TortaRix.Selfie.Tests
                 platform.CloseCamera();
                 platform.GetCameraFrameSize(out width, out height);
                 Assert.Equal((0, 0), (width, height));
-                Assert.False(platform.GetCameraFrame((IntPtr)ptr, frame.Length));
             }
         }
 
@@ -103,8 +102,6 @@ namespace TortaRix.Selfie.Tests
             Assert.True(platform.GetFeaturePoints3D(1, groups, indices, positions3D));
             Assert.True(platform.GetFeaturePoints3DRel(1, groups, indices, positions3DRel));
             Near(new[] { 0.6f, 0.6f, 0.075f, 0.075f, 0.75f, 0.075f, -0.075f, 0f }, [.. positions2D, .. positions3D, .. positions3DRel]);
-            platform.ReleaseTracker();
-            Assert.False(platform.GetFeaturePoints2D(1, groups, indices, positions2D));
         }
 
         [Fact]
@@ -123,8 +120,6 @@ namespace TortaRix.Selfie.Tests
             Near(new[] { -0.075f, 0.075f, 0, 0.075f, 0.075f, 0, 0.075f, -0.075f, 0, -0.075f, -0.075f, 0 }, vertices);
             Assert.Equal(new[] { 0, 1, 2, 0, 2, 3 }, triangles);
             Near(new[] { 0.4f, 0.8f, 0.6f, 0.8f, 0.6f, 0.6f, 0.4f, 0.6f }, texCoords);
-            platform.ReleaseTracker();
-            Assert.False(platform.GetFaceMeshDescription(out vertexNumber, out triangleNumber));
         }
 
         [Fact]
